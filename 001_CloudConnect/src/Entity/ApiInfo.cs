@@ -123,7 +123,7 @@ namespace CloudConnect.Entity
         {
             get
             {
-                if (string.IsNullOrEmpty(_EEE_MANU)) _EEE_MANU = WmiHandler.ComputerSystemManufacturer;
+                if (string.IsNullOrEmpty(_EEE_MANU)) _EEE_MANU = WmiHandler.get_ComputerSystemManufacturer();
                 return _EEE_MANU;
             }
         }
@@ -133,7 +133,7 @@ namespace CloudConnect.Entity
         {
             get
             {
-                if (string.IsNullOrEmpty(_EEE_PROD)) _EEE_PROD = WmiHandler.ComputerSystemModel;
+                if (string.IsNullOrEmpty(_EEE_PROD)) _EEE_PROD = WmiHandler.get_ComputerSystemModel();
                 return _EEE_PROD;
             }
         }

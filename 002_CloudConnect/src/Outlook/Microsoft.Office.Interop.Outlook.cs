@@ -233,6 +233,14 @@ namespace Outlook
 
     [ComImport]
     [TypeIdentifier]
+    [CompilerGenerated]
+    [Guid("00063003-0000-0000-C000-000000000046")]
+    public interface Explorer : _Explorer
+    {
+    }
+
+    [ComImport]
+    [TypeIdentifier]
     [Guid("00063001-0000-0000-C000-000000000046")]
     [CompilerGenerated]
     public interface _Application
@@ -309,6 +317,14 @@ namespace Outlook
 
     [ComImport]
     [TypeIdentifier]
+    [CompilerGenerated]
+    [Guid("00063040-0000-0000-C000-000000000046")]
+    public interface Folders : _Folders
+    {
+    }
+
+    [ComImport]
+    [TypeIdentifier]
     [Guid("00063006-0000-0000-C000-000000000046")]
     [CompilerGenerated]
     public interface MAPIFolder
@@ -361,6 +377,14 @@ namespace Outlook
 
     [ComImport]
     [TypeIdentifier]
+    [CompilerGenerated]
+    [Guid("00063041-0000-0000-C000-000000000046")]
+    public interface Items
+    {
+    }
+
+    [ComImport]
+    [TypeIdentifier]
     [Guid("00063002-0000-0000-C000-000000000046")]
     [CompilerGenerated]
     public interface _NameSpace
@@ -369,6 +393,14 @@ namespace Outlook
         [return: MarshalAs(UnmanagedType.Interface)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         MAPIFolder GetDefaultFolder([In] OlDefaultFolders FolderType);
+    }
+
+    [ComImport]
+    [TypeIdentifier]
+    [CompilerGenerated]
+    [Guid("00063002-0000-0000-C000-000000000046")]
+    public interface NameSpace : _NameSpace
+    {
     }
 
     [ComImport]
