@@ -21,8 +21,8 @@ namespace CloudConnect.Common
             this.userID = userID;
             this.userPassword = userPassword;
             this.servicegateway = servicegateway;
-            sid = sid;
-            progkey = progkey;
+            sid = global::CloudConnect.Properties.Resources.SID;
+            progkey = global::CloudConnect.Properties.Resources.ProgKey;
             InitializeComponent();
 
         }
