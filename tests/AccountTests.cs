@@ -60,4 +60,15 @@ namespace CloudConnect.Tests
             return doc;
         }
     }
+
+    public class MachineTests
+    {
+        [Fact]
+        public void MachineDetailsComeFromTheFirstInstanceOrTheSumOfAll()
+        {
+            Assert.Equal("Stand-in Maker", WmiHandler.get_ComputerSystemManufacturer());
+            Assert.Equal("8589934592", WmiHandler.get_PhysicalMemoryCapacity());
+            Assert.Equal("", WmiHandler.get_CDROMDriveName());
+        }
+    }
 }

@@ -2,8 +2,10 @@
 """A stand-in for the cloud storage service, for the tests and the example; not the real service.
 
 It serves what the callers in 001_CloudConnect send: the service portal and the service gateway
-(sign-in), on a TLS port and through an HTTP proxy on a plain port that answers CONNECT for any
-host. Its accounts are in accounts.json beside it; the program's SID and ProgKey are read from
+(sign-in), the web relay (resumable upload, download), the info relay (file lookup) and the
+file relay (multipart upload), on a TLS port and through an HTTP proxy on a plain port that
+answers CONNECT for any host; the file relay is on the plain port. What is uploaded is kept in
+the state folder. Its accounts are in accounts.json beside it; the program's SID and ProgKey are read from
 002's Properties/Resources.resx. At start it makes a self-signed certificate in the state folder
 and has Mono trust it with `cert-sync --user`.
 
@@ -54,6 +56,25 @@ class Cloud:
         self.programs = program_keys()
         self.tokens = {}
         self.lock = threading.Lock()
+        self.files = {}         # id: user, folder, name, sg; the bytes are in STATE/files/ID
+        self.transactions = {}  # id: user, folder, name, size, sg, fi, held, start; bytes in STATE/tx/ID
+        for folder in ("files", "tx"):
+            os.makedirs(os.path.join(state, folder), exist_ok=True)
+
+    def path(self, kind, name):
+        return os.path.join(self.state, kind, name)
+
+    def find(self, user, folder, name):
+        return next((i for i, f in self.files.items() if (f["user"], f["folder"], f["name"]) == (user, folder, name)), None)
+
+    def store(self, user, folder, name, source, fid=None):
+        """Keeps the file at source as file fid, or as a new file; returns its id."""
+        fid = fid or secrets.token_hex(8)
+        with open(source, "rb") as f:
+            sg = hashlib.sha512(f.read()).hexdigest()
+        os.replace(source, self.path("files", fid))
+        self.files[fid] = {"user": user, "folder": folder, "name": name, "sg": sg}
+        return fid
 
     # Portal: POST /member/requestservicegateway/
     def request_service_gateway(self, body):
@@ -110,6 +131,114 @@ class Cloud:
              + '<featurelist><feature name="Create_Public_Share" enable="%d"><property value="%d"/></feature></featurelist>' % (share, share))])
 
 
+    # Web relay: GET /webrelay/initbinaryupload/
+    def init_upload(self, q):
+        user = self.tokens.get(q.get("tk"))
+        if user is None:
+            return xml_reply("initbinaryupload", [("status", 2)])
+        with self.lock:
+            tx = self.transactions.get(q.get("tx"))
+            if tx is not None and tx["user"] == user:
+                tx["start"] = tx["held"]
+                return xml_reply("initbinaryupload", [("status", 0), ("transid", q["tx"]), ("offset", tx["held"])])
+            name, folder, fi = base64.b64decode(q.get("na", "")).decode("utf-8"), q.get("pa", ""), q.get("fi")
+            existing = self.find(user, folder, name)
+            if existing is not None and self.files[existing]["sg"] == q.get("sg"):
+                return xml_reply("initbinaryupload", [("status", 0), ("fileid", existing)])
+            if existing is not None and not fi:
+                return xml_reply("initbinaryupload", [("status", 214)])
+            tid = secrets.token_hex(8)
+            self.transactions[tid] = {"user": user, "folder": folder, "name": name, "size": int(q.get("fs", -1)),
+                                      "sg": q.get("sg"), "fi": fi, "held": 0, "start": 0}
+            open(self.path("tx", tid), "wb").close()
+            fields = [("status", 0), ("transid", tid), ("offset", 0)]
+            if fi in self.files:
+                fields.append(("latestchecksum", self.files[fi]["sg"]))
+            return xml_reply("initbinaryupload", fields)
+
+    # Web relay: POST /webrelay/resumebinaryupload/; None when the body was cut off
+    def resume_upload(self, q, body, length):
+        tid = q.get("tx")
+        tx = self.transactions.get(tid)
+        if tx is None or tx["user"] != self.tokens.get(q.get("tk")):
+            body.read(length)
+            return xml_reply("resumebinaryupload", [("status", 2)])
+        position = tx["start"]
+        with open(self.path("tx", tid), "r+b") as f:
+            while length > 0:
+                chunk = body.read1(min(length, 65536))
+                if not chunk:
+                    return None
+                f.seek(position)
+                f.write(chunk)
+                f.flush()
+                position += len(chunk)
+                length -= len(chunk)
+                with self.lock:
+                    tx["held"] = max(tx["held"], position)
+        return xml_reply("resumebinaryupload", [("status", 0)])
+
+    # Web relay: GET /webrelay/finishbinaryupload/
+    def finish_upload(self, q):
+        tid = q.get("tx")
+        tx = self.transactions.get(tid)
+        if tx is None or tx["user"] != self.tokens.get(q.get("tk")):
+            return xml_reply("finishbinaryupload", [("status", 2)])
+        with self.lock:
+            with open(self.path("tx", tid), "rb") as f:
+                data = f.read()
+            if len(data) != tx["size"] or hashlib.sha512(data).hexdigest() != tx["sg"]:
+                return xml_reply("finishbinaryupload", [("status", 215)])
+            if tx["fi"] and (tx["fi"] not in self.files or self.files[tx["fi"]]["sg"] != q.get("lsg")):
+                return xml_reply("finishbinaryupload", [("status", 216)])
+            fid = self.store(tx["user"], tx["folder"], tx["name"], self.path("tx", tid), tx["fi"])
+            del self.transactions[tid]
+        return xml_reply("finishbinaryupload", [("status", 0), ("fileid", fid)])
+
+    # Web relay: GET /webrelay/directdownload/TOKEN/?fi=ID; None when unknown
+    def download(self, token, fid):
+        f = self.files.get(fid)
+        if f is None or f["user"] != self.tokens.get(token):
+            return None
+        with open(self.path("files", fid), "rb") as data:
+            return data.read()
+
+    # Info relay: POST /find/propfind/
+    def propfind(self, body):
+        req = ET.fromstring(body)
+        user = self.tokens.get(req.findtext("token"))
+        if user is None:
+            return xml_reply("propfind", [("status", 2)])
+        fid = self.find(user, req.findtext("parent"), base64.b64decode(req.findtext("find") or "").decode("utf-8"))
+        if fid is None:
+            return xml_reply("propfind", [("status", 404)])
+        return xml_reply("propfind", [("status", 0), ("scrip", req.findtext("scrip")), ("type", "system.file"), ("id", fid)])
+
+    # File relay: a multipart POST on the plain port
+    def file_relay(self, content_type, body):
+        boundary = re.search(r"boundary=([^;]+)", content_type).group(1).strip('"').encode()
+        fields, files = {}, []
+        for part in body.split(b"--" + boundary)[1:]:
+            head, sep, content = part.partition(b"\r\n\r\n")
+            head = head.decode("utf-8", "replace")
+            content = content[:-2] if content.endswith(b"\r\n") else content
+            filename, name = re.search(r'filename="([^"]*)"', head), re.search(r'; name="([^"]*)"', head)
+            if filename:
+                files.append((filename.group(1), content))
+            elif sep and name:
+                fields[name.group(1)] = content.decode("utf-8")
+        user = self.tokens.get(fields.get("tk"))
+        if user is None or not files:
+            return xml_reply("upload", [("status", 2)])
+        folder, (name, content) = fields.get("pa", ""), files[0]
+        upload = self.path("tx", "upload-" + secrets.token_hex(8))
+        with open(upload, "wb") as f:
+            f.write(content)
+        with self.lock:
+            fid = self.store(user, folder, name, upload, self.find(user, folder, name))
+        return xml_reply("upload", [("status", 0), ("fileid", fid)])
+
+
 class Handler(http.server.BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
     cloud = None
@@ -142,12 +271,34 @@ class Handler(http.server.BaseHTTPRequestHandler):
         self.close_connection = True
         Handler(self.context.wrap_socket(self.connection, server_side=True), self.client_address, self.server)
 
+    def do_GET(self):
+        path, query = self.route()
+        if path == "/webrelay/initbinaryupload/":
+            return self.reply(200, self.cloud.init_upload(query))
+        if path == "/webrelay/finishbinaryupload/":
+            return self.reply(200, self.cloud.finish_upload(query))
+        download = re.match(r"/webrelay/directdownload/([^/]*)/$", path)
+        data = self.cloud.download(download.group(1), query.get("fi")) if download else None
+        if data is None:
+            return self.reply(404, "")
+        self.reply(200, data, "application/octet-stream")
+
     def do_POST(self):
         path, query = self.route()
         if path == "/member/requestservicegateway/":
             return self.reply(200, self.cloud.request_service_gateway(self.body()))
         if path == "/member/requesttoken/":
             return self.reply(200, self.cloud.request_token(self.headers, self.body()))
+        if path == "/find/propfind/":
+            return self.reply(200, self.cloud.propfind(self.body()))
+        if path == "/webrelay/resumebinaryupload/":
+            answer = self.cloud.resume_upload(query, self.rfile, int(self.headers.get("Content-Length", 0)))
+            if answer is None:
+                self.close_connection = True
+                return
+            return self.reply(200, answer)
+        if self.headers.get("Content-Type", "").startswith("multipart/form-data"):
+            return self.reply(200, self.cloud.file_relay(self.headers["Content-Type"], self.body()))
         self.reply(404, "")
 
 

@@ -1316,7 +1316,8 @@ namespace CloudConnect.Utility
         /// <param name="strLog"></param>
         private void debugLog(string type, string strLog)
         {
-
+            if (type == "INFO") log.Info(strLog);
+            else log.Error(strLog);
         }
 
         /// <summary>
