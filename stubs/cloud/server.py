@@ -5,9 +5,9 @@ It serves what the callers in 001_CloudConnect send: the service portal and the 
 (sign-in), the web relay (resumable upload, download), the info relay (file lookup) and the
 file relay (multipart upload), on a TLS port and through an HTTP proxy on a plain port that
 answers CONNECT for any host; the file relay is on the plain port. What is uploaded is kept in
-the state folder. Its accounts are in accounts.json beside it; the program's SID and ProgKey are read from
-002's Properties/Resources.resx. At start it makes a self-signed certificate in the state folder
-and has Mono trust it with `cert-sync --user`.
+the state folder. Its accounts are in accounts.json beside it; the program's SID and ProgKey are
+read from 002's Properties/Resources.resx. At start it makes a self-signed certificate in the
+state folder and has Mono trust it with `cert-sync --user`.
 
     python3 stubs/cloud/server.py --state DIR --tls-port 8443 --http-port 8080
 """
@@ -129,7 +129,6 @@ class Cloud:
             ("filerelay", "localhost:%d" % self.http_port), ("webrelay", here),
             ("package", "".join("<%s>%s</%s>" % (k, package[k], k) for k in ("display", "maxbackuppc", "expire", "sharegroup"))
              + '<featurelist><feature name="Create_Public_Share" enable="%d"><property value="%d"/></feature></featurelist>' % (share, share))])
-
 
     # Web relay: GET /webrelay/initbinaryupload/
     def init_upload(self, q):
@@ -306,18 +305,17 @@ class TlsServer(http.server.ThreadingHTTPServer):
     daemon_threads = True
 
     def finish_request(self, request, client_address):
-        request.settimeout(60)
         super().finish_request(Handler.context.wrap_socket(request, server_side=True), client_address)
 
 
 def certificate(state):
     cert, key = os.path.join(state, "cert.pem"), os.path.join(state, "key.pem")
     if not os.path.exists(cert):
+        # A subject of its own: cert-sync drops a new certificate whose subject an old one had.
         subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650",
                         "-keyout", key, "-out", cert, "-subj", "/CN=cloud stand-in %s" % secrets.token_hex(4),
                         "-addext", "subjectAltName=DNS:localhost,DNS:sp.cloudportal.example"],
                        check=True, capture_output=True)
-    # A subject of its own: cert-sync drops a new certificate whose subject an old one had.
     subprocess.run(["cert-sync", "--user", cert], check=True, capture_output=True)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.load_cert_chain(cert, key)
