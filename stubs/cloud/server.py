@@ -4,7 +4,7 @@
 It serves what the callers in 001_CloudConnect send: the service portal and the service gateway
 (sign-in), the web relay (resumable upload, download), the info relay (file lookup) and the
 file relay (multipart upload), on a TLS port and through an HTTP proxy on a plain port that
-answers CONNECT for any host; the file relay is on the plain port. What is uploaded is kept in
+answers CONNECT for any host and nothing else. What is uploaded is kept in
 the state folder. Its accounts are in accounts.json beside it; the program's SID and ProgKey are
 read from 002's Properties/Resources.resx. At start it makes a self-signed certificate in the
 state folder and has Mono trust it with `cert-sync --user`.
@@ -47,10 +47,9 @@ def xml_reply(root, fields):
 
 
 class Cloud:
-    def __init__(self, state, tls_port, http_port):
+    def __init__(self, state, tls_port):
         self.state = state
         self.tls_port = tls_port
-        self.http_port = http_port
         with open(os.path.join(HERE, "accounts.json")) as f:
             self.accounts = json.load(f)
         self.programs = program_keys()
@@ -126,7 +125,7 @@ class Cloud:
         here = "localhost:%d" % self.tls_port
         return xml_reply("aaa", [
             ("status", 0), ("token", token), ("inforelay", here),
-            ("filerelay", "localhost:%d" % self.http_port), ("webrelay", here),
+            ("filerelay", here), ("webrelay", here),
             ("package", "".join("<%s>%s</%s>" % (k, package[k], k) for k in ("display", "maxbackuppc", "expire", "sharegroup"))
              + '<featurelist><feature name="Create_Public_Share" enable="%d"><property value="%d"/></feature></featurelist>' % (share, share))])
 
@@ -213,7 +212,7 @@ class Cloud:
             return xml_reply("propfind", [("status", 404)])
         return xml_reply("propfind", [("status", 0), ("scrip", req.findtext("scrip")), ("type", "system.file"), ("id", fid)])
 
-    # File relay: a multipart POST on the plain port
+    # File relay: a multipart POST
     def file_relay(self, content_type, body):
         boundary = re.search(r"boundary=([^;]+)", content_type).group(1).strip('"').encode()
         fields, files = {}, []
@@ -301,6 +300,14 @@ class Handler(http.server.BaseHTTPRequestHandler):
         self.reply(404, "")
 
 
+class Proxy(Handler):
+    """The plain port: a proxy alone, which answers a plain request with 405."""
+    def do_GET(self):
+        self.reply(405, "")
+
+    do_POST = do_GET
+
+
 class TlsServer(http.server.ThreadingHTTPServer):
     daemon_threads = True
 
@@ -330,12 +337,12 @@ def main():
     args = parser.parse_args()
     os.makedirs(args.state, exist_ok=True)
     Handler.context = certificate(args.state)
-    Handler.cloud = Cloud(args.state, args.tls_port, args.http_port)
+    Handler.cloud = Cloud(args.state, args.tls_port)
     tls = TlsServer(("localhost", args.tls_port), Handler)
-    plain = http.server.ThreadingHTTPServer(("localhost", args.http_port), Handler)
+    plain = http.server.ThreadingHTTPServer(("localhost", args.http_port), Proxy)
     plain.daemon_threads = True
     threading.Thread(target=tls.serve_forever, daemon=True).start()
-    print("cloud stand-in: TLS on %d, HTTP and proxy on %d" % (args.tls_port, args.http_port), flush=True)
+    print("cloud stand-in: TLS on %d, proxy on %d" % (args.tls_port, args.http_port), flush=True)
     plain.serve_forever()
 
 

@@ -57,7 +57,7 @@ namespace CloudConnect.Entity
             this.tokenString = n.SelectSingleNode("token").InnerText;
             this.infoRelayURL = "https://" + n.SelectSingleNode("inforelay").InnerText;
             log.Info("requesttoken response inforelay = " + this.infoRelayURL);
-            this.fileRelayURL = "http://" + n.SelectSingleNode("filerelay").InnerText;
+            this.fileRelayURL = "https://" + n.SelectSingleNode("filerelay").InnerText;
             log.Info("requesttoken response filerelay = " + this.fileRelayURL);
             this.webRelayURL = "https://" + n.SelectSingleNode("webrelay").InnerText;
             log.Info("requesttoken response webrelay = " + this.webRelayURL);
