@@ -61,6 +61,20 @@ namespace CloudConnect.Tests
         }
 
         [Fact]
+        public void RequestTokenWithTheEarlierTokenKeepsIt()
+        {
+            AAA aaa = CloudStandIn.NewSession("bob", "Bob-Pass2");
+            AAA.apiInfo.serviceGatewayURL = cloud.Gateway;
+            Assert.Equal("0", aaa.requestToken());
+            string earlier = AAA.apiInfo.tokenString;
+
+            aaa.lastTokenString = earlier;
+            Assert.Equal("0", aaa.requestToken());
+            Assert.Equal("0", aaa.requestToken());
+            Assert.Equal(earlier, AAA.apiInfo.tokenString);
+        }
+
+        [Fact]
         public void ServiceGatewayIsPublicOrPrivateOrRefused()
         {
             CloudStandIn.NewSession("carol", "Carol-Private3").requestServiceGateway();

@@ -118,7 +118,9 @@ class Cloud:
                     if code not in account["codes"]:
                         return xml_reply("aaa", [("status", 504)])
                     account["codes"].remove(code)
-        token = secrets.token_hex(16)
+        # An earlier token of the same user is handed back; any other sign-in gets a new one.
+        earlier = req.findtext("token")
+        token = earlier if earlier and self.tokens.get(earlier) == user else secrets.token_hex(16)
         self.tokens[token] = user
         package = account["package"]
         share = package["Create_Public_Share"]

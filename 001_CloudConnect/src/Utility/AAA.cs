@@ -201,7 +201,6 @@ namespace CloudConnect.Utility
                 #endregion
 
                 #region build request XML
-                if (lastTokenString != "") lastTokenString = "<token>" + lastTokenString + "</token>";
                 Encoding encoding = Encoding.UTF8;
 
                 byte[] bKeys = new UTF8Encoding().GetBytes(ProgKey);
