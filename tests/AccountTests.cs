@@ -69,6 +69,8 @@ namespace CloudConnect.Tests
             Assert.Equal("Stand-in Maker", WmiHandler.get_ComputerSystemManufacturer());
             Assert.Equal("8589934592", WmiHandler.get_PhysicalMemoryCapacity());
             Assert.Equal("", WmiHandler.get_CDROMDriveName());
+            // The BIOS is listed without a serial number, so WMI gives it no value.
+            Assert.Equal("", WmiHandler.get_BiosSerialNumber());
         }
     }
 }

@@ -1,7 +1,7 @@
 // A stand-in for Windows' WMI (System.Management), which Mono does not implement: it holds only
 // what WmiHandler calls, and answers "SELECT x FROM Class" from wmi.txt in the program's folder,
 // one instance a line: the class, then Name=Value pairs, each after a ';'. A class not listed
-// there has no instances.
+// there has no instances; a property an instance doesn't list has no value (null).
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -69,7 +69,7 @@ namespace System.Management
 
         public object this[string propertyName]
         {
-            get { return properties[propertyName]; }
+            get { object value; properties.TryGetValue(propertyName, out value); return value; }
         }
     }
 }

@@ -11,7 +11,7 @@ namespace CloudConnect.Win32
             ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("SELECT " + item + " FROM " + cate);
             foreach (ManagementObject moProcessor in moSearcher.Get())
             {
-                str = moProcessor[item].ToString();
+                str = Convert.ToString(moProcessor[item]);
                 if (str.Length > 0)
                 {
                     break;
