@@ -109,6 +109,16 @@ namespace CloudConnect.Tests
         }
 
         [Fact]
+        public void DownloadOfAFileTheCloudDoesNotHoldFails()
+        {
+            webUpload download = new webUpload();
+            download.downloadFileID = "missing";
+            download.downloadPath = "missing.bin";
+            download.downloadFile();
+            Assert.Equal("<status>999</status>", download.returnResponseXML);
+        }
+
+        [Fact]
         public void WithoutAValidTokenNothingMoves()
         {
             Write("late.txt", 100);

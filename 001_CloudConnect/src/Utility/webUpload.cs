@@ -1340,7 +1340,13 @@ namespace CloudConnect.Utility
                 // offset is 0 and transID is empty, so every download starts over and downloadPath
                 // is created or truncated.
                 long bytesDownloaded = downloadFileFromWeb(AAA.apiInfo.webRelayURL + "/webrelay/directdownload/" + AAA.apiInfo.tokenString + "/?fi=" + downloadFileID + transID, downloadPath, downloadPath, offset);
-                debugLog("INFO", "download file ok!:" + downloadPath);
+                if (bytesDownloaded < 0)
+                {
+                    debugLog("ERROR", "download file failed:" + bytesDownloaded);
+                    returnResponseXML = "<status>999</status>";
+                }
+                else
+                    debugLog("INFO", "download file ok!:" + downloadPath);
                 setPercentage("");
             }
             catch
