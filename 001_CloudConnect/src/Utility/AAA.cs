@@ -397,6 +397,7 @@ namespace CloudConnect.Utility
                         proxyEnable = 0;
                         proxyServer = "";
                     }
+                    iertCUKey.Close();
                     if (proxyEnable == 1)
                     {
                         ServicePointManager.Expect100Continue = false;

@@ -159,6 +159,7 @@ namespace CloudConnect.Utility
                     proxyUrl = "";
                     proxyPort = "";
                 }
+                mAddInKey.Close();
 
                 //Get Proxy Setting
                 if (isUseProxy == "Y")
@@ -212,6 +213,7 @@ namespace CloudConnect.Utility
                         proxyEnable = 0;
                         proxyServer = "";
                     }
+                    ieKey.Close();
                     //Check if internet explorer is using proxy
                     if (proxyEnable == 1)
                     {
@@ -604,6 +606,7 @@ namespace CloudConnect.Utility
                         proxyEnable = 0;
                         proxyServer = "";
                     }
+                    ieKey.Close();
                     //Check if internet explorer is using proxy
                     if (proxyEnable == 1)
                     {
@@ -748,6 +751,7 @@ namespace CloudConnect.Utility
             // Returns "" whenever no transaction is saved for this path and hash.
             if (useKey == null) return "";
             KeyServer = useKey.OpenSubKey(filePath+hashValue);
+            useKey.Close();
             if (KeyServer == null) return "";
 
             transactionID = (string)KeyServer.GetValue("TransID");
@@ -888,6 +892,7 @@ namespace CloudConnect.Utility
                         proxyEnable = 0;
                         proxyServer = "";
                     }
+                    ieKey.Close();
                     //Check if internet explorer is using proxy
                     if (proxyEnable == 1)
                     {
@@ -942,6 +947,8 @@ namespace CloudConnect.Utility
                         lastProcessed = totalSize;
                         //Check the original file is existed or not.
                         if (!File.Exists ( originalFilePath ) ) {
+                            fileStream.Close();
+                            mAddInKey.Close();
                             return null;
                         }
                         try
@@ -1021,7 +1028,9 @@ namespace CloudConnect.Utility
                 mAddInKey.Close();
                 mAddInKey = null;
 
-                return reader.ReadToEnd();
+                string reply = reader.ReadToEnd();
+                webResponse.Close();
+                return reply;
 
             }
             catch (WebException ex)
@@ -1173,6 +1182,7 @@ namespace CloudConnect.Utility
                         proxyEnable = 0;
                         proxyServer = "";
                     }
+                    ieKey.Close();
                     //Check if internet explorer is using proxy
                     if (proxyEnable == 1)
                     {
@@ -1260,6 +1270,8 @@ namespace CloudConnect.Utility
                         //Check the original file is existed or not.
                         if (!File.Exists(originalFilePath))
                         {
+                            fileStream.Close();
+                            mAddInKey.Close();
                             return null;
                         }
                     }
@@ -1286,6 +1298,7 @@ namespace CloudConnect.Utility
                 }
 
                 requestStream.Write(trailer, 0, trailer.Length);
+                requestStream.Close();
 
                 // Execute the response and check for errors.
                 WebResponse response = req.GetResponse();
@@ -1298,7 +1311,9 @@ namespace CloudConnect.Utility
                 mAddInKey.Close();
                 mAddInKey = null;
 
-                return sr.ReadToEnd();
+                string reply = sr.ReadToEnd();
+                response.Close();
+                return reply;
             }
             catch
             {
@@ -1459,6 +1474,7 @@ namespace CloudConnect.Utility
                         proxyEnable = 0;
                         proxyServer = "";
                     }
+                    ieKey.Close();
                     //Check if internet explorer is using proxy
                     if (proxyEnable == 1)
                     {
