@@ -76,19 +76,17 @@ namespace CloudConnect.Entity
         {
             get
             {
-                if (string.IsNullOrEmpty(_cookie))
-                {
-                    _cookie = "Cookie=OMNISTORE_VER=1_0;a=" + lastActionCommand +
-                             ";t=" + lastActionTime +
-                             ";d=" + lastActionDelta +
-                             ";l=" + lastActionLength +
-                             ";c=0" +
-                             ";v=" + versionString +
-                             ";EEE_MANU=" + EEE_MANU +
-                             ";EEE_PROD=" + EEE_PROD +
-                             ";OS_VER=" + OS_VER +
-                             ";sid=" + SID;
-                }
+                // Built on every read, so each request carries the last action's details.
+                _cookie = "Cookie=OMNISTORE_VER=1_0;a=" + lastActionCommand +
+                         ";t=" + lastActionTime +
+                         ";d=" + lastActionDelta +
+                         ";l=" + lastActionLength +
+                         ";c=0" +
+                         ";v=" + versionString +
+                         ";EEE_MANU=" + EEE_MANU +
+                         ";EEE_PROD=" + EEE_PROD +
+                         ";OS_VER=" + OS_VER +
+                         ";sid=" + SID;
 
                 return _cookie;
             }

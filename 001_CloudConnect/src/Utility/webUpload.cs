@@ -257,8 +257,10 @@ namespace CloudConnect.Utility
                 if (response.IndexOf("<status>214</status>") != -1)
                 {
                     // If the lookup returns "" or system.new, fileIDString keeps its earlier value
-                    // and the retry is sent with the same fi as the first init.
-                    fileID = getCurrentFileID(parentFolderID, fileName);
+                    // and the retry is sent with the same fi as the first init. After a network
+                    // failure (NETWORK_ERROR) fileID keeps its earlier value too.
+                    string currentFileID = getCurrentFileID(parentFolderID, fileName);
+                    if (currentFileID != "NETWORK_ERROR") fileID = currentFileID;
 
                     //Overwrite case re-init.
                     if (fileID != "" && fileID != "system.new") fileIDString = "&fi=" + fileID;
@@ -409,6 +411,7 @@ namespace CloudConnect.Utility
                 {
                     debugLog("ERROR", "Source is System, application exit!");
                 }
+                updateIndexingStatus("0");
                 //Clear percentage value
                 setPercentage("");
                 webClient = null;
