@@ -411,7 +411,8 @@ namespace CloudConnect.Utility
                 {
                     debugLog("ERROR", "Source is System, application exit!");
                 }
-                updateIndexingStatus("0");
+                // Setting the flag may itself be what failed; a second failure stays in this catch.
+                try { updateIndexingStatus("0"); } catch { }
                 //Clear percentage value
                 setPercentage("");
                 webClient = null;
