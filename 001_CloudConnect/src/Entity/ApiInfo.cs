@@ -71,24 +71,20 @@ namespace CloudConnect.Entity
             }
         }
 
-        private string _cookie = null;
         public string cookieheader
         {
             get
             {
-                // Built on every read, so each request carries the last action's details.
-                _cookie = "Cookie=OMNISTORE_VER=1_0;a=" + lastActionCommand +
-                         ";t=" + lastActionTime +
-                         ";d=" + lastActionDelta +
-                         ";l=" + lastActionLength +
-                         ";c=0" +
-                         ";v=" + versionString +
-                         ";EEE_MANU=" + EEE_MANU +
-                         ";EEE_PROD=" + EEE_PROD +
-                         ";OS_VER=" + OS_VER +
-                         ";sid=" + SID;
-
-                return _cookie;
+                return "Cookie=OMNISTORE_VER=1_0;a=" + lastActionCommand +
+                        ";t=" + lastActionTime +
+                        ";d=" + lastActionDelta +
+                        ";l=" + lastActionLength +
+                        ";c=0" +
+                        ";v=" + versionString +
+                        ";EEE_MANU=" + EEE_MANU +
+                        ";EEE_PROD=" + EEE_PROD +
+                        ";OS_VER=" + OS_VER +
+                        ";sid=" + SID;
             }
         }
 
