@@ -1,12 +1,12 @@
 #!/usr/bin/env python3
 """A stand-in for the cloud storage service, for the tests and the example; not the real service.
 
-It serves what the callers in 001_CloudConnect send: the service portal and the service gateway
+It serves what the program's callers send: the service portal and the service gateway
 (sign-in), the web relay (resumable upload, download), the info relay (file lookup) and the
 file relay (multipart upload), on a TLS port and through an HTTP proxy on a plain port that
 answers CONNECT for any host and nothing else. What is uploaded is kept in
 the state folder. Its accounts are in accounts.json beside it; the program's SID and ProgKey are
-read from 002's Properties/Resources.resx. At start it makes a self-signed certificate in the
+read from src/CloudConnect/Properties/Resources.resx. At start it makes a self-signed certificate in the
 state folder and has Mono trust it with `cert-sync --user`.
 
     python3 stubs/cloud/server.py --state DIR --tls-port 8443 --http-port 8080
@@ -27,7 +27,7 @@ import urllib.parse
 import xml.etree.ElementTree as ET
 
 HERE = os.path.dirname(os.path.abspath(__file__))
-RESX = os.path.join(HERE, "..", "..", "002_CloudConnect", "src", "CloudConnect", "Properties", "Resources.resx")
+RESX = os.path.join(HERE, "..", "..", "src", "CloudConnect", "Properties", "Resources.resx")
 
 
 def program_keys():
