@@ -76,7 +76,7 @@ namespace CloudConnect.Common
             this.Name = "logonOtp504";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "logonForm";
-            this.Load += new System.EventHandler(this.logonForm_Load);
+            this.Load += new System.EventHandler(this.logonOtp504_Load);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();

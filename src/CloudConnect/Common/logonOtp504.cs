@@ -28,7 +28,7 @@ namespace CloudConnect.Common
         }
 
      
-        private void logonForm_Load(object sender, EventArgs e)
+        private void logonOtp504_Load(object sender, EventArgs e)
         {
             this.Icon = Res.Settings.office_icon;
             this.Text = Res.Settings.FormTitle;

@@ -7,13 +7,13 @@ namespace CloudConnect.Entity
     {
         public bool Create_Public_Share = true;
 
-        private const string f = "/aaa/package/featurelist/feature[@name='Create_Public_Share']";
+        private const string createPublicSharePath = "/aaa/package/featurelist/feature[@name='Create_Public_Share']";
 
         private static log4net.ILog log = LogManager.GetLogger("FeatureList");
 
         public FeatureList(XmlDocument xdoc) 
         {
-            XmlNodeList featurelist = xdoc.SelectNodes(f);
+            XmlNodeList featurelist = xdoc.SelectNodes(createPublicSharePath);
             if (featurelist != null && featurelist.Count > 0)
             {
                 string _flag = null;

@@ -498,8 +498,8 @@ namespace CloudConnect.Utility
                 string nonce = timestamp;
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 sb.Append("nonce=").Append(nonce).Append("&signature_method=").Append(authentication).Append("&timestamp=").Append(timestamp);
-                string st01 = Crypto.UrlEncodeUpperCase(sb.ToString());
-                string sig = Crypto.doHMacSH1(st01, ProgKey);
+                string baseString = Crypto.UrlEncodeUpperCase(sb.ToString());
+                string sig = Crypto.doHMacSH1(baseString, ProgKey);
                 System.Text.StringBuilder sb2 = new System.Text.StringBuilder();
                 sb2.Append("signature_method=\"").Append(authentication).Append("\",").Append("timestamp=\"").Append(timestamp).Append("\",").
                     Append("nonce=\"").Append(nonce).Append("\",").Append("signature=\"").Append(sig).Append("\"");

@@ -108,12 +108,12 @@ namespace CloudConnect.Utility
                 updateIndexingStatus("1");
 
                 XmlNodeList xRoot;
-                SHA512 md5 = new SHA512Managed(); 
+                SHA512 sha512 = new SHA512Managed(); 
 				// FileShare.ReadWrite lets hashing proceed while another program has the file open
 				// for writing. The indexing flag stays at 1 only while the hash runs.
 				FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 byte[] result = null;
-                result = md5.ComputeHash(fs);
+                result = sha512.ComputeHash(fs);
                 updateIndexingStatus("0");
                 // BitConverter gives "AB-CD-..."; dropping the dashes and lowering yields 128 hex
                 // characters for the 64-byte SHA-512 digest. The same string is sent as sg and
@@ -167,8 +167,8 @@ namespace CloudConnect.Utility
                     // ServicePointManager is process-wide, so this turns off the 100-Continue
                     // handshake for every later request in the process, not just this one.
                     ServicePointManager.Expect100Continue = false;
-                    string scheme = "http://" + proxyUrl + ":" + proxyPort + "/";
-                    WebProxy wbP = new WebProxy(scheme);
+                    string proxyAddress = "http://" + proxyUrl + ":" + proxyPort + "/";
+                    WebProxy wbP = new WebProxy(proxyAddress);
                     // When UseProxy is Y, ProxyUID must be present in the registry, even as an
                     // empty string; a missing value arrives here as null.
                     if (proxyUID.Length > 0)
@@ -572,8 +572,8 @@ namespace CloudConnect.Utility
                 if (isUseProxy == "Y")
                 {
                     ServicePointManager.Expect100Continue = false;
-                    string scheme = "http://" + proxyUrl + ":" + proxyPort + "/";
-                    WebProxy wbP = new WebProxy(scheme);
+                    string proxyAddress = "http://" + proxyUrl + ":" + proxyPort + "/";
+                    WebProxy wbP = new WebProxy(proxyAddress);
                     if (proxyUID.Length > 0)
                     {
                         NetworkCredential networkCredential = new NetworkCredential(proxyUID, proxyPwd);
@@ -749,23 +749,23 @@ namespace CloudConnect.Utility
             if (filePath.Length > 100) filePath = filePath.Substring(0, 100);
 
             RegistryKey useKey = null;
-            RegistryKey KeyServer = null;
+            RegistryKey transactionKey = null;
 
             useKey = Registry.CurrentUser.OpenSubKey("Software\\OBSAZA\\OmniStore\\OfficeAddin\\" + userID + "\\UploadTransaction\\");
             // Returns "" whenever no transaction is saved for this path and hash.
             if (useKey == null) return "";
-            KeyServer = useKey.OpenSubKey(filePath+hashValue);
+            transactionKey = useKey.OpenSubKey(filePath+hashValue);
             useKey.Close();
-            if (KeyServer == null) return "";
+            if (transactionKey == null) return "";
 
-            transactionID = (string)KeyServer.GetValue("TransID");
+            transactionID = (string)transactionKey.GetValue("TransID");
             if (transactionID == null) return "";
             else
             {
                 useKey.Close();
-                KeyServer.Close();
+                transactionKey.Close();
                 useKey = null;
-                KeyServer = null;
+                transactionKey = null;
                 return transactionID;
             }
         }
@@ -778,7 +778,7 @@ namespace CloudConnect.Utility
                 //Limit it to 100 char
                 if (filePath.Length > 100) filePath = filePath.Substring(0, 100);
                 RegistryKey useKey = null;
-                RegistryKey KeyServer = null;
+                RegistryKey transactionKey = null;
                 if (transactionID == "")
                 {
                     useKey = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\OfficeAddin\\" + userID + "\\UploadTransaction");
@@ -789,14 +789,14 @@ namespace CloudConnect.Utility
                     return;
                 }
                 useKey = Registry.CurrentUser.CreateSubKey("Software\\OBSAZA\\OmniStore\\OfficeAddin\\" + userID + "\\UploadTransaction\\");
-                KeyServer = useKey.CreateSubKey(filePath+hashValue);
-                KeyServer.SetValue("TransID", transactionID);
+                transactionKey = useKey.CreateSubKey(filePath+hashValue);
+                transactionKey.SetValue("TransID", transactionID);
                 // Time is written only the first time, so it keeps when the transaction was first
                 // saved. A DateTime is stored as its string form.
-                if ((string)KeyServer.GetValue("Time") == null) KeyServer.SetValue("Time", DateTime.Now);
-                KeyServer.Close();
+                if ((string)transactionKey.GetValue("Time") == null) transactionKey.SetValue("Time", DateTime.Now);
+                transactionKey.Close();
                 useKey.Close();
-                KeyServer = null;
+                transactionKey = null;
                 useKey = null;
             }
             catch
@@ -856,8 +856,8 @@ namespace CloudConnect.Utility
                 if (isUseProxy == "Y")
                 {
                     ServicePointManager.Expect100Continue = false;
-                    string scheme = "http://" + proxyUrl + ":" + proxyPort + "/";
-                    WebProxy wbP = new WebProxy(scheme);
+                    string proxyAddress = "http://" + proxyUrl + ":" + proxyPort + "/";
+                    WebProxy wbP = new WebProxy(proxyAddress);
                     if (proxyUID.Length > 0)
                     {
                         NetworkCredential networkCredential = new NetworkCredential(proxyUID, proxyPwd);
@@ -1147,8 +1147,8 @@ namespace CloudConnect.Utility
                 if (isUseProxy == "Y")
                 {
                     ServicePointManager.Expect100Continue = false;
-                    string scheme = "http://" + proxyUrl + ":" + proxyPort + "/";
-                    WebProxy wbP = new WebProxy(scheme);
+                    string proxyAddress = "http://" + proxyUrl + ":" + proxyPort + "/";
+                    WebProxy wbP = new WebProxy(proxyAddress);
                     if (proxyUID.Length > 0)
                     {
                         NetworkCredential networkCredential = new NetworkCredential(proxyUID, proxyPwd);
@@ -1262,15 +1262,15 @@ namespace CloudConnect.Utility
                 int bytesRead = 0;
                 //Progress Bar Percentage
                 int percentageValue = 0;
-                int fileProcessed = 0;
-                long fileProcessedSizeOld = 0;
+                int lastProcessed = 0;
+                long totalSize = 0;
 
                 while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
                 {
-                    fileProcessedSizeOld += bytesRead;
-                    if ((fileProcessedSizeOld - fileProcessed) > 102400)
+                    totalSize += bytesRead;
+                    if ((totalSize - lastProcessed) > 102400)
                     {
-                        fileProcessed = Convert.ToInt32(fileProcessedSizeOld);
+                        lastProcessed = Convert.ToInt32(totalSize);
                         //Check the original file is existed or not.
                         if (!File.Exists(originalFilePath))
                         {
@@ -1282,22 +1282,22 @@ namespace CloudConnect.Utility
 
                     requestStream.Write(buffer, 0, bytesRead);
 
-                    percentageValue = Convert.ToInt32((fileProcessedSizeOld * 100) / fileStream.Length);
+                    percentageValue = Convert.ToInt32((totalSize * 100) / fileStream.Length);
                     // The registry is written on every read of up to 4 KB: the tray timestamp plus
                     // the ProcessedSize values.
                     mAddInKey.SetValue("SystemTrayStatus", DateTime.Now.Year + "/" + DateTime.Now.Month + "/" + DateTime.Now.Day + " " + DateTime.Now.Hour + ":" + DateTime.Now.Minute + ":" + DateTime.Now.Second);
 
                     //索引上傳檔案狀態
-                    updateOnProcessingFileValue("OnProcessingUploadFile", "ProcessedSize", fileProcessedSizeOld.ToString());
+                    updateOnProcessingFileValue("OnProcessingUploadFile", "ProcessedSize", totalSize.ToString());
                     if (isBackup == true)
                     {
                         // Unlike updateIndexingStatus, every non-backup upload writes to the
                         // MySync key, whatever its path.
-                        updateOnProcessingFileValue("OnProcessingBackupFile", "ProcessedSize", fileProcessedSizeOld.ToString());
+                        updateOnProcessingFileValue("OnProcessingBackupFile", "ProcessedSize", totalSize.ToString());
                     }
                     else
                     {
-                        updateOnProcessingFileValue("OnProcessingMySyncFolderFile", "ProcessedSize", fileProcessedSizeOld.ToString());
+                        updateOnProcessingFileValue("OnProcessingMySyncFolderFile", "ProcessedSize", totalSize.ToString());
                     }
                 }
 
@@ -1439,8 +1439,8 @@ namespace CloudConnect.Utility
                 if (isUseProxy == "Y")
                 {
                     ServicePointManager.Expect100Continue = false;
-                    string scheme = "http://" + proxyUrl + ":" + proxyPort + "/";
-                    WebProxy wbP = new WebProxy(scheme);
+                    string proxyAddress = "http://" + proxyUrl + ":" + proxyPort + "/";
+                    WebProxy wbP = new WebProxy(proxyAddress);
                     if (proxyUID.Length > 0)
                     {
                         NetworkCredential networkCredential = new NetworkCredential(proxyUID, proxyPwd);

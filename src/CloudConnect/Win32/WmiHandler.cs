@@ -9,9 +9,9 @@ namespace CloudConnect.Win32
         {
             string str = "";
             ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("SELECT " + item + " FROM " + cate);
-            foreach (ManagementObject moProcessor in moSearcher.Get())
+            foreach (ManagementObject managementObject in moSearcher.Get())
             {
-                str = Convert.ToString(moProcessor[item]);
+                str = Convert.ToString(managementObject[item]);
                 if (str.Length > 0)
                 {
                     break;
@@ -26,9 +26,9 @@ namespace CloudConnect.Win32
             {
                 ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM " + cate);
                 long value = 0;
-                foreach (ManagementObject moProcessor in moSearcher.Get())
+                foreach (ManagementObject managementObject in moSearcher.Get())
                 {
-                    value += Int64.Parse(moProcessor[item].ToString());
+                    value += Int64.Parse(managementObject[item].ToString());
                 }
                 return value.ToString();
             }
