@@ -41,8 +41,8 @@ namespace CloudConnect.Entity
         }
 
         private string SizeStrFromLength(Int64 length) {
-            float freal = (float)length;
-            if (length > 1099511627776) { return String.Format("{0:#,0}", freal / (float)1099511627776) + " TB"; }
+            float freal = length;
+            if (length > 1099511627776) { return String.Format("{0:#,0}", freal / 1099511627776) + " TB"; }
             else if (length > 1073741824) { return String.Format("{0:#,0}", freal / 1024 / 1024 / 1024) + " GB"; }
             else if (length > 1048576) { return String.Format("{0:#,0}", freal / 1024 / 1024) + " MB"; }
             else if (length > 1024) { return String.Format("{0:#,0}", freal / 1024) + " KB"; }

@@ -112,8 +112,7 @@ namespace CloudConnect.Utility
 				// FileShare.ReadWrite lets hashing proceed while another program has the file open
 				// for writing. The indexing flag stays at 1 only while the hash runs.
 				FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                byte[] result = null;
-                result = sha512.ComputeHash(fs);
+                byte[] result = sha512.ComputeHash(fs);
                 updateIndexingStatus("0");
                 // BitConverter gives "AB-CD-..."; dropping the dashes and lowering yields 128 hex
                 // characters for the 64-byte SHA-512 digest. The same string is sent as sg and
@@ -514,7 +513,6 @@ namespace CloudConnect.Utility
         /// <returns></returns>
         public string postData(string rUrl, string dataStr)
         {
-            string postData = dataStr;
             string response = "";
             DateTime start, end;
 
@@ -645,12 +643,12 @@ namespace CloudConnect.Utility
 
                     if (throttle > 0)
                     {
-                        for (int index = 0; index < byteArray.Length; index += (1024))
+                        for (int index = 0; index < byteArray.Length; index += 1024)
                         {
-                            if ((byteArray.Length - index) < (1024))
+                            if ((byteArray.Length - index) < 1024)
                                 requestStream.Write(byteArray, index, (byteArray.Length - index));
                             else
-                                requestStream.Write(byteArray, index, (1024));
+                                requestStream.Write(byteArray, index, 1024);
 
                             // Each 1024-byte write is followed by a sleep of 1000/throttle ms.
                             // Throttle 4 gives 250 ms per KB, about 4 KB/s. Because of integer
@@ -713,11 +711,7 @@ namespace CloudConnect.Utility
         /// <returns>file size by byte</returns>
         private long getFileSize(string path)
         {
-            long fileSize;
-            FileInfo f = new FileInfo(path);
-            fileSize = f.Length;
-            f = null;
-            return fileSize;
+            return new FileInfo(path).Length;
         }
 
         /// <summary>
@@ -821,8 +815,8 @@ namespace CloudConnect.Utility
                 //Added Cookies for SSo login
                 req.Headers.Add("Cookie", AAA.apiInfo.cookieheader);
                 req.Method = "POST";
-                // -1 means no timeout, so a long body is never cut off by the request timeout.
-                req.Timeout = -1;
+                // No timeout, so a long body is never cut off by the request timeout.
+                req.Timeout = Timeout.Infinite;
 
                 int throttle = 0;
                 string isUseProxy = "";
@@ -923,7 +917,7 @@ namespace CloudConnect.Utility
                 // The body is the remainder from offset: a 10,000,000-byte file resumed at
                 // 4,000,000 sends ContentLength 6,000,000. With write buffering off, the bytes
                 // written must match this exactly.
-                req.ContentLength = ((fileLen) - offset);
+                req.ContentLength = fileLen - offset;
                 req.AllowWriteStreamBuffering = false;
                 
                 // Open request stream by using Stream interface
@@ -933,7 +927,7 @@ namespace CloudConnect.Utility
                 int bytesWebrequest = 0;
                 int percentageValue = 0;
                 int fileProcessed = 0;
-                long totalSize = (long)(offset);
+                long totalSize = offset;
                 //handle for record processing file progress
                 long lastProcessed = totalSize;
                 fileStream.Position = offset; //Keep stream to the position of offset bytes
@@ -1098,9 +1092,7 @@ namespace CloudConnect.Utility
                 {
                     foreach (string key in querystring.Keys)
                     {
-                        string ret;
-                        ret = postdata + key + "=" + querystring.Get(key) + "&";
-                        postdata = ret;
+                        postdata = postdata + key + "=" + querystring.Get(key) + "&";
                     }
                 }
 
@@ -1113,7 +1105,7 @@ namespace CloudConnect.Utility
                 req.CookieContainer = cookies;
                 req.ContentType = "multipart/form-data; boundary=" + boundary;
                 req.Method = "POST";
-                req.Timeout = -1;
+                req.Timeout = Timeout.Infinite;
 
                 int throttle = 0;
                 string isUseProxy = "";
@@ -1258,7 +1250,7 @@ namespace CloudConnect.Utility
                 requestStream.Write(headerbytes, 0, headerbytes.Length);
 
                 // Write out the file contents
-                byte[] buffer = new Byte[(int)Math.Min(4096, (int)fileStream.Length)];
+                byte[] buffer = new Byte[Math.Min(4096, (int)fileStream.Length)];
                 int bytesRead = 0;
                 //Progress Bar Percentage
                 int percentageValue = 0;

@@ -116,8 +116,7 @@ namespace CloudConnect.Win32
       
         public static string  get_PhysicalMemoryCapacity ()
         {
-            string x= getWmiValueSum("Capacity", "Win32_PhysicalMemory");
-            return x;
+            return getWmiValueSum("Capacity", "Win32_PhysicalMemory");
         }
        
         public static string  get_PhysicalMemoryDeviceLocator ()
