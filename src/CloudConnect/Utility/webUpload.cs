@@ -630,8 +630,8 @@ namespace CloudConnect.Utility
 
                 httpReq.Headers.Add("Cookie", AAA.apiInfo.cookieheader);
 
-                UTF8Encoding uTF8Encoding = new UTF8Encoding();
-                byte[] byteArray = uTF8Encoding.GetBytes(dataStr);
+                UTF8Encoding encoding = new UTF8Encoding();
+                byte[] byteArray = encoding.GetBytes(dataStr);
 
                 // This is the UTF-8 byte count, which differs from dataStr.Length for non-ASCII
                 // text.
@@ -664,7 +664,7 @@ namespace CloudConnect.Utility
 
                     // Get Response & error checking.
                     WebResponse webResponse = httpReq.GetResponse();
-                    StreamReader responseReader = new StreamReader(webResponse.GetResponseStream(), uTF8Encoding);
+                    StreamReader responseReader = new StreamReader(webResponse.GetResponseStream(), encoding);
                     char[] buffRead = new char[256 + 1];
                     int responseCount = responseReader.Read(buffRead, 0, 256);
                     string responseStr;
@@ -683,7 +683,7 @@ namespace CloudConnect.Utility
                     // Counts characters of dataStr, not the bytes written.
                     AAA.apiInfo.lastActionLength = dataStr.Length;
                     
-                    uTF8Encoding = null;
+                    encoding = null;
                     responseReader.Close();
                     responseReader = null;
                     buffRead = null;
