@@ -42,8 +42,12 @@ def des3_decrypt(key, data):
     return done.stdout if done.returncode == 0 else None
 
 
+def xml_fields(fields):
+    return "".join("<%s>%s</%s>" % (k, v, k) for k, v in fields)
+
+
 def xml_reply(root, fields):
-    return "<%s>%s</%s>" % (root, "".join("<%s>%s</%s>" % (k, v, k) for k, v in fields), root)
+    return "<%s>%s</%s>" % (root, xml_fields(fields), root)
 
 
 class Cloud:
@@ -128,7 +132,7 @@ class Cloud:
         return xml_reply("aaa", [
             ("status", 0), ("token", token), ("inforelay", here),
             ("filerelay", here), ("webrelay", here),
-            ("package", "".join("<%s>%s</%s>" % (k, package[k], k) for k in ("display", "maxbackuppc", "expire", "sharegroup"))
+            ("package", xml_fields((k, package[k]) for k in ("display", "maxbackuppc", "expire", "sharegroup"))
              + '<featurelist><feature name="Create_Public_Share" enable="%d"><property value="%d"/></feature></featurelist>' % (share, share))])
 
     # Web relay: GET /webrelay/initbinaryupload/
